@@ -18,7 +18,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Controllers
         private List<string> _errors = new List<string>();
         public MConnectorController()
         {
-            _currentUser = User.Current;
+            _currentUser = Sitecore.Security.Accounts.User.Current;
         }
 
         [HttpGet]
@@ -81,7 +81,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Controllers
                 return View("~/Views/MContentHub/Connect.cshtml", viewModel);
             }
 
-            var userObject = User.FromName($@"{_currentUser.Domain}\{_currentUser.LocalName}", true);
+            var userObject = Sitecore.Security.Accounts.User.FromName($@"{_currentUser.Domain}\{_currentUser.LocalName}", true);
             if (userObject != null)
             {
                 userObject.Profile.SetCustomProperty("ConnectedM", JsonConvert.SerializeObject(authenticationDetails));

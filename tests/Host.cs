@@ -1,0 +1,30 @@
+using System.Collections.Specialized;
+using System.Web;
+using Sitecore.Web.UI.Sheer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Dortenex.M.SiteCore.Integration.Components.Tests
+{
+    // The host's part: a web request with a form and a query string, and a new Sheer UI page.
+    public class HostRequest : HttpRequestBase
+    {
+        public HostRequest()
+        {
+            Sitecore.Context.Request = this;
+            Sitecore.Context.ClientPage = new ClientPage();
+        }
+
+        public override NameValueCollection Form { get; } = new NameValueCollection();
+
+        public override NameValueCollection QueryString { get; } = new NameValueCollection();
+    }
+
+    public class HostContext : HttpContextBase
+    {
+        private readonly HostRequest _request = new HostRequest();
+
+        public override HttpRequestBase Request => _request;
+    }
+}
