@@ -1,12 +1,10 @@
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
-using System.Web;
 using System.Web.UI;
 using Dortenex.M.SiteCore.Integration.Components.Link;
 using Dortenex.M.SiteCore.Integration.Components.Validators;
 using Sitecore.Data.Validators;
-using Sitecore.Web;
 using Sitecore.Web.UI.Sheer;
 using Xunit;
 
@@ -61,7 +59,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
             var control = Control(MImage);
             control.HandleMessage(new Message("contentimage:properties") { ["id"] = "image1" });
             var url = Sitecore.Context.ClientPage.ClientResponse.Commands.Single().Value;
-            Assert.Contains("mediaid=\"{11111111-1111-1111-1111-111111111111}\"", UrlHandle.Get(HttpUtility.ParseQueryString(url.Substring(url.IndexOf('?')))["hdl"])["xmlvalue"]);
+            Assert.Contains("mediaid=\"{11111111-1111-1111-1111-111111111111}\"", HostRequest.DialogHandle(url)["xmlvalue"]);
 
             Sitecore.Context.ClientPage.PostBack("<image alt=\"A cat\" width=\"400\" height=\"300\" />");
             Assert.Equal(MImage.Replace(" />", " alt=\"A cat\" height=\"300\" width=\"400\" vspace=\"\" hspace=\"\" />"), control.GetValue());

@@ -1,9 +1,7 @@
 using System.Linq;
-using System.Web;
 using Sitecore.Pipelines;
 using Sitecore.Pipelines.RenderField;
 using Sitecore.Shell.Framework.Commands;
-using Sitecore.Web;
 using Xunit;
 
 namespace Dortenex.M.SiteCore.Integration.Components.Tests
@@ -46,7 +44,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
             Execute("webedit:editimage", "MImage", value);
             var url = Sitecore.Context.ClientPage.ClientResponse.Commands.Single().Value;
             Assert.StartsWith("/sitecore/shell/~/xaml/Sitecore.Shell.Applications.Media.ImageProperties.aspx?id=", url);
-            Assert.Equal(value, UrlHandle.Get(HttpUtility.ParseQueryString(url.Substring(url.IndexOf('?')))["hdl"])["xmlvalue"]);
+            Assert.Equal(value, HostRequest.DialogHandle(url)["xmlvalue"]);
 
             const string edited = "<image dortenex-content-type=\"Image\" src=\"https://m.example/a.jpg\" mediaid=\"\" alt=\"A cat\" />";
             Sitecore.Context.ClientPage.PostBack(edited);

@@ -1,5 +1,6 @@
 using System.Collections.Specialized;
 using System.Web;
+using Sitecore.Web;
 using Sitecore.Web.UI.Sheer;
 using Xunit;
 
@@ -19,6 +20,9 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
         public override NameValueCollection Form { get; } = new NameValueCollection();
 
         public override NameValueCollection QueryString { get; } = new NameValueCollection();
+
+        // The values handed to a dialog under the handle ("hdl") of its URL.
+        public static UrlHandle DialogHandle(string url) => UrlHandle.Get(HttpUtility.ParseQueryString(url.Substring(url.IndexOf('?')))["hdl"]);
     }
 
     public class HostContext : HttpContextBase

@@ -206,13 +206,7 @@ namespace Sitecore.Shell.Applications.WebEdit.Commands
 
     public class EditImage : WebEditImageCommand
     {
-        // Sitecore's properties dialog for a media-library image: the stand-in only opens it.
-        protected static void Run(ClientPipelineArgs args)
-        {
-            var urlString = new UrlString(FileUtil.MakePath("/sitecore/shell", ControlManager.GetControlUrl(new ControlName("Sitecore.Shell.Applications.Media.ImageProperties"))));
-            urlString.Add("id", new XmlValue(args.Parameters["fieldValue"], "image").GetAttribute("mediaid"));
-            SheerResponse.ShowModalDialog(urlString.ToString(), true);
-        }
+        protected static void Run(ClientPipelineArgs args) => Image.ShowMediaProperties(new XmlValue(args.Parameters["fieldValue"], "image"));
     }
 }
 
@@ -247,11 +241,13 @@ namespace Sitecore.Shell.Applications.ContentEditor
             }
         }
 
+        protected void ShowProperties(ClientPipelineArgs args) => ShowMediaProperties(XmlValue);
+
         // Sitecore's properties dialog for a media-library image: the stand-in only opens it.
-        protected void ShowProperties(ClientPipelineArgs args)
+        internal static void ShowMediaProperties(XmlValue image)
         {
             var urlString = new UrlString(FileUtil.MakePath("/sitecore/shell", ControlManager.GetControlUrl(new ControlName("Sitecore.Shell.Applications.Media.ImageProperties"))));
-            urlString.Add("id", XmlValue.GetAttribute("mediaid"));
+            urlString.Add("id", image.GetAttribute("mediaid"));
             SheerResponse.ShowModalDialog(urlString.ToString(), true);
         }
 
