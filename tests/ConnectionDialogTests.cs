@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Dortenex.M.SiteCore.Integration.Components.Controllers;
@@ -45,6 +47,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
             Assert.True(((MContentHubConfigurationModel)Run(userName, true, "https://m.example/", "client", "search").Model).SaveSuccessfull);
             var saved = ((MContentHubConfigurationModel)Run(userName, false).Model).AuthenticationDetails;
             Assert.Equal(("https://m.example", "client", "search"), (saved.MInstance, saved.ClientId, saved.SearchPage));
+            Assert.Contains("\"search_page\":\"search\"", User.FromName(userName, true).Profile.GetCustomProperty("ConnectedM"));
         }
 
         [Fact]
@@ -58,6 +61,17 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
             Assert.Equal("~/Views/MContentHub/Error.cshtml", refused.ViewName);
             Assert.Equal("Only administrators and authors can save the Content Hub connection.", ((MContentHubConfigurationModel)refused.Model).Errors.Single());
             Assert.Equal(string.Empty, User.FromName(@"sitecore\visitor", true).Profile.GetCustomProperty("ConnectedM"));
+
+            // A form that another site posts carries no anti-forgery token: MVC refuses it before the action saves.
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/api/sitecore/MConnector/Post", ""), new HttpResponse(TextWriter.Null));
+            User.Current = User.FromName(@"sitecore\admin", true);
+            var forged = new MConnectorController();
+            forged.ControllerContext = new ControllerContext(new HostContext(), new RouteData(), forged);
+            forged.Request.Form["m_instance"] = "https://forged.example";
+            forged.Request.Form["client_id"] = "forged";
+            Assert.Throws<HttpAntiForgeryException>(() => forged.ActionInvoker.InvokeAction(forged.ControllerContext, "Post"));
+            HttpContext.Current = null;
+            Assert.DoesNotContain("forged", User.FromName(@"sitecore\admin", true).Profile.GetCustomProperty("ConnectedM"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using System.Security.Principal;
 using System.Web;
 using Sitecore.Web;
 using Sitecore.Web.UI.Sheer;
@@ -8,7 +9,7 @@ using Xunit;
 
 namespace Dortenex.M.SiteCore.Integration.Components.Tests
 {
-    // The host's part: a web request with a form and a query string, and a new Sheer UI page.
+    // The host's part: a posted web request with a form, headers and a query string, and a new Sheer UI page.
     public class HostRequest : HttpRequestBase
     {
         public HostRequest()
@@ -21,6 +22,10 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
 
         public override NameValueCollection QueryString { get; } = new NameValueCollection();
 
+        public override NameValueCollection Headers { get; } = new NameValueCollection();
+
+        public override string HttpMethod => "POST";
+
         // The values handed to a dialog under the handle ("hdl") of its URL.
         public static UrlHandle DialogHandle(string url) => UrlHandle.Get(HttpUtility.ParseQueryString(url.Substring(url.IndexOf('?')))["hdl"]);
     }
@@ -30,5 +35,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
         private readonly HostRequest _request = new HostRequest();
 
         public override HttpRequestBase Request => _request;
+
+        public override IPrincipal User { get; set; }
     }
 }

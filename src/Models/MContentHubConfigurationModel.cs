@@ -29,10 +29,10 @@ namespace Dortenex.M.SiteCore.Integration.Components.Models
         [JsonProperty("client_id")]
         public string ClientId { get; set; }
 
-        [JsonProperty("search_page")]
+        [JsonProperty("external_redirect_key")]
         public string ExternalRedirectKey { get; set; }
 
-        [JsonProperty("external_redirect_key")]
+        [JsonProperty("search_page")]
         public string SearchPage { get; set; }
 
         [JsonProperty("active")]

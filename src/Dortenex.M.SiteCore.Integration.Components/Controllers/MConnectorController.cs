@@ -35,6 +35,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Controllers
 
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Post() {
             var viewModel = new MContentHubConfigurationModel
             {
