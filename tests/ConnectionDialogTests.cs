@@ -15,6 +15,13 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
     {
         private static ViewResult Run(string userName, bool post, params string[] form)
         {
+            var controller = Controller(userName, form);
+            return (ViewResult)(post ? controller.Post() : controller.Connect());
+        }
+
+        // The dialog's controller for the user, with the form's fields in order.
+        private static MConnectorController Controller(string userName, params string[] form)
+        {
             User.Current = User.FromName(userName, true);
             var context = new HostContext();
             var names = new[] { "m_instance", "client_id", "search_page" };
@@ -25,7 +32,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
 
             var controller = new MConnectorController();
             controller.ControllerContext = new ControllerContext(context, new RouteData(), controller);
-            return (ViewResult)(post ? controller.Post() : controller.Connect());
+            return controller;
         }
 
         [Fact]
@@ -64,11 +71,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Tests
 
             // A form that another site posts carries no anti-forgery token: MVC refuses it before the action saves.
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/api/sitecore/MConnector/Post", ""), new HttpResponse(TextWriter.Null));
-            User.Current = User.FromName(@"sitecore\admin", true);
-            var forged = new MConnectorController();
-            forged.ControllerContext = new ControllerContext(new HostContext(), new RouteData(), forged);
-            forged.Request.Form["m_instance"] = "https://forged.example";
-            forged.Request.Form["client_id"] = "forged";
+            var forged = Controller(@"sitecore\admin", "https://forged.example", "forged");
             Assert.Throws<HttpAntiForgeryException>(() => forged.ActionInvoker.InvokeAction(forged.ControllerContext, "Post"));
             HttpContext.Current = null;
             Assert.DoesNotContain("forged", User.FromName(@"sitecore\admin", true).Profile.GetCustomProperty("ConnectedM"));
