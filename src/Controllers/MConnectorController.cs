@@ -43,9 +43,8 @@ namespace Dortenex.M.SiteCore.Integration.Components.Controllers
             };
 
             bool isAdministrator = _currentUser.IsAdministrator;
-            var author = "sitecore\\author";
-			bool isAuthor = _currentUser.IsInRole(author);
-			if (_currentUser == null || !(isAdministrator || isAuthor))
+            bool isAuthor = _currentUser.IsInRole("sitecore\\author");
+            if (_currentUser == null || !(isAdministrator || isAuthor))
             {
                 viewModel.Errors.Add(viewModel.Messages["M_AdminOnlyText"]);
                 return View("~/Views/MContentHub/Error.cshtml", viewModel);
@@ -96,27 +95,27 @@ namespace Dortenex.M.SiteCore.Integration.Components.Controllers
         }
         private Dictionary<string,string> GetLabels()
         {
-            var returnItem = new Dictionary<string, string>();
-            var dbreference = Database.GetDatabase("core");
+            var labels = new Dictionary<string, string>();
+            var coreDatabase = Database.GetDatabase("core");
             if (_currentUser == null)
             {
-                var englishItem = LanguageManager.GetLanguage("en");
-                returnItem.Add("M_AdminOnlyText", dbreference.GetItem("{DE04FD8C-4206-4F92-8638-92DAAC46AE8A}", englishItem).GetField("Text", ""));
-                return returnItem;
+                var englishLanguage = LanguageManager.GetLanguage("en");
+                labels.Add("M_AdminOnlyText", coreDatabase.GetItem("{DE04FD8C-4206-4F92-8638-92DAAC46AE8A}", englishLanguage).GetField("Text", ""));
+                return labels;
             }
 
-            var currentIteam = LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(_currentUser.Profile.ClientLanguage) ? "en" : _currentUser.Profile.ClientLanguage);
-            returnItem.Add("M_AdminOnlyText", dbreference.GetItem("{DE04FD8C-4206-4F92-8638-92DAAC46AE8A}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_InstanceRequiredText", dbreference.GetItem("{34EC7A96-7F7D-4C64-9DBF-A3D0025563E7}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_SearchPageRequiredText", dbreference.GetItem("{9752557B-F98D-42D8-A46D-411A0AF749EF}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_ClientIdRequiredText", dbreference.GetItem("{47066303-122F-4D21-8571-ABC53B2E078E}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_InstanceText", dbreference.GetItem("{B6A3F66A-F999-461C-BF3B-87A83084BBCE}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_ClientIdText", dbreference.GetItem("{54BA6AC5-A83E-4690-A343-36E8DED3D931}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_SearchPageText", dbreference.GetItem("{C1945FD6-EBA5-416F-A2DF-AB80C7FA6A21}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_SavedText", dbreference.GetItem("{F7E6D610-925E-44D1-A48E-58A8C674E50B}", currentIteam).GetField("Text", ""));
-            returnItem.Add("M_SaveText", dbreference.GetItem("{3D1BA9C6-331F-498C-9E4F-E62ECC5769D2}", currentIteam).GetField("Text", ""));
+            var currentLanguage = LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(_currentUser.Profile.ClientLanguage) ? "en" : _currentUser.Profile.ClientLanguage);
+            labels.Add("M_AdminOnlyText", coreDatabase.GetItem("{DE04FD8C-4206-4F92-8638-92DAAC46AE8A}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_InstanceRequiredText", coreDatabase.GetItem("{34EC7A96-7F7D-4C64-9DBF-A3D0025563E7}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_SearchPageRequiredText", coreDatabase.GetItem("{9752557B-F98D-42D8-A46D-411A0AF749EF}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_ClientIdRequiredText", coreDatabase.GetItem("{47066303-122F-4D21-8571-ABC53B2E078E}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_InstanceText", coreDatabase.GetItem("{B6A3F66A-F999-461C-BF3B-87A83084BBCE}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_ClientIdText", coreDatabase.GetItem("{54BA6AC5-A83E-4690-A343-36E8DED3D931}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_SearchPageText", coreDatabase.GetItem("{C1945FD6-EBA5-416F-A2DF-AB80C7FA6A21}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_SavedText", coreDatabase.GetItem("{F7E6D610-925E-44D1-A48E-58A8C674E50B}", currentLanguage).GetField("Text", ""));
+            labels.Add("M_SaveText", coreDatabase.GetItem("{3D1BA9C6-331F-498C-9E4F-E62ECC5769D2}", currentLanguage).GetField("Text", ""));
 
-            return returnItem;
+            return labels;
         }
 
         private AuthenticationDetails GetAuthenticationDetails()
