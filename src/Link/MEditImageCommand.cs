@@ -34,29 +34,29 @@ namespace Dortenex.M.SiteCore.Integration.Components.Link
 
         protected static new void Run(ClientPipelineArgs args)
         {
-            string language = args.Parameters["language"];
-            Language language2 = string.IsNullOrEmpty(language) ? ContentLanguage : Language.Parse(language);
-            var item = Context.ContentDatabase.GetItem(args.Parameters["itemid"], language2);
+            string languageName = args.Parameters["language"];
+            Language language = string.IsNullOrEmpty(languageName) ? ContentLanguage : Language.Parse(languageName);
+            var item = Context.ContentDatabase.GetItem(args.Parameters["itemid"], language);
             Field field = item.Fields[args.Parameters["fieldid"]];
             var xmlValue = new XmlValue(field.Value, "image");
             if (!string.IsNullOrWhiteSpace(xmlValue.GetAttribute("dortenex-content-type")) && string.IsNullOrWhiteSpace(xmlValue.GetAttribute("mediaid")))
             {
-                string text = args.Parameters["controlid"];
+                string controlId = args.Parameters["controlid"];
                 if (args.IsPostBack)
                 {
                     if (args.HasResult)
                     {
-                        string value = WebEditImageCommand.RenderImage(args, args.Result);
-                        SheerResponse.SetAttribute("scHtmlValue", "value", value);
+                        string htmlValue = WebEditImageCommand.RenderImage(args, args.Result);
+                        SheerResponse.SetAttribute("scHtmlValue", "value", htmlValue);
                         SheerResponse.SetAttribute("scPlainValue", "value", args.Result);
-                        SheerResponse.Eval("scSetHtmlValue('" + text + "')");
+                        SheerResponse.Eval("scSetHtmlValue('" + controlId + "')");
                     }
                 }
                 else
                 {
                     UrlString urlString = new UrlString("/sitecore/shell/~/xaml/Sitecore.Shell.Applications.Media.ImageProperties.aspx");
-                    string text2 = args.Parameters["fieldValue"];
-                    if (string.IsNullOrEmpty(text2))
+                    string fieldValue = args.Parameters["fieldValue"];
+                    if (string.IsNullOrEmpty(fieldValue))
                     {
                         SheerResponse.Alert("Select an image from the Media Library first.");
                     }
@@ -64,7 +64,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Link
                     {
                         urlString.Add("id", "{11111111-1111-1111-1111-111111111111}");
                         UrlHandle urlHandle = new UrlHandle();
-                        urlHandle["xmlvalue"] = text2;
+                        urlHandle["xmlvalue"] = fieldValue;
                         if (!string.IsNullOrEmpty(args.Parameters["height"]) || !string.IsNullOrEmpty(args.Parameters["h"]))
                         {
                             urlHandle["disableheight"] = "true";
