@@ -97,8 +97,8 @@ namespace Dortenex.M.SiteCore.Integration.Components.Pipelines.RenderField
                 var srcNode = imageNode.Attribute("src");
                 if (srcNode != null)
                 {
-                    var lableList = GetLabels();
-                    var downloadLabel = lableList.FirstOrDefault(x => x.Key == "DOWNLOAD_TEXT");
+                    var labels = GetLabels();
+                    var downloadLabel = labels.FirstOrDefault(x => x.Key == "DOWNLOAD_TEXT");
 
                     args.Result.FirstPart = $"<a href='{srcNode.Value}'>{downloadLabel.Value}</a>"; 
                     return;
