@@ -163,17 +163,17 @@ namespace Dortenex.M.SiteCore.Integration.Components.Link
 
             if (!string.IsNullOrWhiteSpace(widthAttribute) && !string.IsNullOrWhiteSpace(heightAttribute))
             {
-                imageDetailsStringBuilder.Append($"Dimensions: {$"{widthAttribute} x {heightAttribute} </br>"}");
+                imageDetailsStringBuilder.Append($"Dimensions: {widthAttribute} x {heightAttribute} </br>");
             }
             else
             {
                 imageDetailsStringBuilder.Append("Dimensions: Unknown </br>");
             }
 
-            var value = XmlValue.GetAttribute("alt");
-            if (!string.IsNullOrWhiteSpace(value))
+            var altAttribute = XmlValue.GetAttribute("alt");
+            if (!string.IsNullOrWhiteSpace(altAttribute))
             {
-                imageDetailsStringBuilder.Append(string.Format("Alternate Text: \"{0}\" </br>", value));
+                imageDetailsStringBuilder.Append(string.Format("Alternate Text: \"{0}\" </br>", altAttribute));
             }
             else
             {
@@ -219,8 +219,7 @@ namespace Dortenex.M.SiteCore.Integration.Components.Link
                 output.Write("</div>");
 
                 output.Write("<div id=\"" + ID + "_details\" class=\"scContentControlImageDetails\">");
-                var imageDetails = GetDetails();
-                output.Write(imageDetails);
+                output.Write(GetDetails());
                 output.Write("</div>");
                 output.Write("</div>");
             }
